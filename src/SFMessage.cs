@@ -1,0 +1,76 @@
+using System.IO;
+using UnityEngine;
+
+public abstract class SFMessage
+{
+	public int MsgType;
+	protected abstract void Serialize(BinaryWriter writer);
+	protected abstract void Deserialize(BinaryReader reader);
+
+	public byte[] ToBytes()
+	{
+		MemoryStream dataStream = new MemoryStream();
+		BinaryWriter dataWriter = new BinaryWriter(dataStream);
+
+		dataWriter.Write(MsgType);
+		Serialize(dataWriter);
+
+		return dataStream.ToArray();
+	}
+
+	public static SFMessage FromBytes(byte[] data)
+	{
+		MemoryStream dataStream = new MemoryStream(data);
+		BinaryReader dataReader = new BinaryReader(dataStream);
+
+		int msgType = dataReader.ReadInt32();
+		Debug.Log("deserializing message type=" + msgType);
+		
+		SFMessage msg = null;
+		
+		if (msgType == 1001)
+		{
+			msg = new SFPlayerMoveMessage();
+		}
+		else if (msgType == 1002)
+		{
+			msg = new SFSyncBallMessage();
+		}
+		else if (msgType == 1003)
+		{
+			msg = new SFAckMessage();
+		}
+		else if (msgType == 1004)
+		{
+			msg = new SFTimeoutMessage();
+		}
+		else if (msgType == 1005)
+		{
+			msg = new SFReplayMessage();
+		}
+		else if (msgType == 1006)
+		{
+			msg = new SFPickPlayerOneMessage();
+		}
+		else if (msgType == 1007)
+		{
+			msg = new SFPlayerStatsMessage();
+		}
+
+		msg.Deserialize(dataReader);
+
+		return msg;
+	}
+
+	protected void WriteVector(Vector3 vec, BinaryWriter writer)
+	{
+		writer.Write(vec.x);
+		writer.Write(vec.y);
+		writer.Write(vec.z);
+	}
+
+	protected Vector3 ReadVector(BinaryReader reader)
+	{
+		return new Vector3(reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle());
+	}
+}
