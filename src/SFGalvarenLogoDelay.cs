@@ -12,7 +12,7 @@ public class SFGalvarenLogoDelay : MonoBehaviour
 	void Start () 
 	{
         float time = 0.01f;
-        SFGalvarenAnimUtils.GetInstance().ExecuteDelayed( () =>
+        SFAnimUtils.GetInstance().ExecuteDelayed( () =>
         {
             TempCamera.gameObject.SetActive( false );
             Logo.gameObject.SetActive( true );

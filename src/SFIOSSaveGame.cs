@@ -27,9 +27,9 @@ public class SFIOSSaveGame
             return;
         }
         _conflictResolutionCallback = conflictResolutionCallback;
+        _onLoadCompletedAction = onLoadCompletedAction;
 
-        // Always reports no saved data: the caller receives null.
-        onLoadCompletedAction(null);
+        IOSLoadGame(name, OnSaveGameLoaded, OnConflict);
     }
 
     private delegate int SFOnConflictDelegate(int numBytes1, System.IntPtr pbytes1, int numBytes2, System.IntPtr pbytes2);
@@ -91,6 +91,7 @@ public class SFIOSSaveGame
         _onSaveCompletedAction = onSaveCompletedAction;
 
         Debug.Log("calling IOS save game");
+        IOSSaveGame(name, data, data.Length, OnSaveGameSaved);
     }
 
     private delegate void SFOnGameSavedDelegate(bool result);

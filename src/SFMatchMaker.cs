@@ -111,6 +111,7 @@ public class SFMatchMaker : MonoBehaviour
 
 		int percent = stats.OpponentTotalGames == 0 ? 0 : Mathf.RoundToInt(100f * stats.OpponentTotalWins / stats.OpponentTotalGames);
 		WinRateText.text = string.Empty + percent + "%";
+		PracticeScoreText.text = string.Empty + stats.OpponentPracticeScore;
 
 		WaitingOpponentText.gameObject.SetActive(false);
 		CountDownText.gameObject.SetActive(true);

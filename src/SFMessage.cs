@@ -3,6 +3,11 @@ using UnityEngine;
 
 public abstract class SFMessage
 {
+	public const int PlayerMove = 1001;
+	public const int SyncBall = 1002;
+	public const int Timeout = 1004;
+	public const int Replay = 1005;
+
 	public int MsgType;
 	protected abstract void Serialize(BinaryWriter writer);
 	protected abstract void Deserialize(BinaryReader reader);

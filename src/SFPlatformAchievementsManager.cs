@@ -277,7 +277,20 @@ public class SFPlatformAchievementsManager : MonoBehaviour
             return;
         }
 
-
+        GooglePlayGames.BasicApi.SavedGame.ISavedGameClient savedGameClient = GooglePlayGames.PlayGamesPlatform.Instance.SavedGame;
+        savedGameClient.OpenWithManualConflictResolution(fileName, GooglePlayGames.BasicApi.DataSource.ReadNetworkOnly, true, GooglePlayConflictResolver, (GooglePlayGames.BasicApi.SavedGame.SavedGameRequestStatus status, GooglePlayGames.BasicApi.SavedGame.ISavedGameMetadata savedGameMetaData) =>
+        {
+            if (status != GooglePlayGames.BasicApi.SavedGame.SavedGameRequestStatus.Success)
+            {
+                Debug.LogError("load game open failed error=" + status);
+                onLoadedAction(false, null);
+                return;
+            }
+            savedGameClient.ReadBinaryData(savedGameMetaData, (GooglePlayGames.BasicApi.SavedGame.SavedGameRequestStatus status2, byte[] data) =>
+            {
+                onLoadedAction(status2 == GooglePlayGames.BasicApi.SavedGame.SavedGameRequestStatus.Success, data);
+            });
+        });
     }
 #endregion
 

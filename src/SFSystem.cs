@@ -492,13 +492,11 @@ public class SFSystem : MonoBehaviour  {
 	                SFPlatformAchievementsManager.Instance.IncrementAchievement("hot_streak");
 	            }
 	            PlayerPrefs.SetInt("streak", streak);
-                // These checks assume a win score of 5, but WinScore is 2, so they can only match
-                // if WinScore is changed elsewhere.
-                if (_score1 == 5 && _score2 == 0)
+                if (_score1 == WinScore && _score2 == 0)
                 {
                     SFPlatformAchievementsManager.Instance.IncrementAchievement("flawless");
                 }
-                if (_score1 == 5 && _score2 == 4)
+                if (_score1 == WinScore && _score2 == WinScore - 1)
                 {
                     SFPlatformAchievementsManager.Instance.IncrementAchievement("close_call");
                 }            

@@ -5,10 +5,10 @@ using System.Collections;
 /// <summary>
 /// Tween helpers timed by Time.realtimeSinceStartup, so they keep running when Time.timeScale is 0.
 /// </summary>
-public class SFGalvarenAnimUtils : MonoBehaviour
+public class SFAnimUtils : MonoBehaviour
 {
     #region PRIVATE MEMBERS
-    private static SFGalvarenAnimUtils _instance;
+    private static SFAnimUtils _instance;
     #endregion
 
     #region PUBLIC FUNCTIONS
@@ -16,12 +16,12 @@ public class SFGalvarenAnimUtils : MonoBehaviour
     /// The host object is not kept across scene loads. Unity's == treats a destroyed object as
     /// null, so a new host is made, and coroutines on the old one stop.
     /// </summary>
-    public static SFGalvarenAnimUtils GetInstance()
+    public static SFAnimUtils GetInstance()
     {
         if (_instance == null)
         {
             GameObject obj = new GameObject();
-            _instance = obj.AddComponent<SFGalvarenAnimUtils>();
+            _instance = obj.AddComponent<SFAnimUtils>();
         }
         return _instance;
     }

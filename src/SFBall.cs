@@ -1,0 +1,25 @@
+using UnityEngine;
+
+/// <summary>
+/// The ball. Its start velocity is set in Awake, so it is there right after Instantiate.
+/// </summary>
+public class SFBall : MonoBehaviour
+{
+    public static Vector3 pos;
+    public static float spd = 1.0f;
+
+    public Rigidbody2D rig;
+    public float StartSpeed = 6.0f;
+
+    void Awake()
+    {
+        rig = GetComponent<Rigidbody2D>();
+        // Always toward the left half, the local player's, at a random slope.
+        rig.velocity = new Vector2(-StartSpeed, Random.Range(-0.5f, 0.5f) * StartSpeed);
+    }
+
+    void Update()
+    {
+        pos = transform.position;
+    }
+}

@@ -1,0 +1,6 @@
+public enum SFMatchMode
+{
+    Practice,
+    Local,
+    Online
+}
