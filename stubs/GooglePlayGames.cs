@@ -150,7 +150,6 @@ namespace GooglePlayGames
             try
             {
                 _server = new TcpListener(IPAddress.Loopback, PlayGamesPlatform.Port);
-                _server.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
                 _server.Start();
                 TcpListener server = _server;
                 new Thread(() =>
