@@ -16,6 +16,9 @@ public class SFBall : MonoBehaviour
         rig = GetComponent<Rigidbody2D>();
         // Always toward the left half, the local player's, at a random slope.
         rig.velocity = new Vector2(-StartSpeed, Random.Range(-0.5f, 0.5f) * StartSpeed);
+        // So that its first crossing, into the left half, starts the countdown there, even when
+        // the last goal left the flag set on the left.
+        SFSystem.ball_leftside = false;
     }
 
     void Update()

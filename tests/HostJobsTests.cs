@@ -102,6 +102,7 @@ public class HostJobsTests
         Assert.True(World.RunUntil(() => World.Find<SFBall>().rig.velocity.x > 0));
         Assert.True(World.RunUntil(() => Time.timeScale < 1));
         Assert.True(World.Find<SFSystem>().player2_side.gameObject.activeSelf);
+        Assert.True(World.RunUntil(() => SFBall.spd > 1.05f));
 
         Assert.True(World.RunUntil(() => World.Text("Win2Text") != null, 120));
         Assert.Equal("1", World.Text("score1txt"));
