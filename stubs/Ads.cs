@@ -60,7 +60,7 @@ public class AppLovin
 
 namespace GoogleMobileAds.Api
 {
-    public enum AdPosition { Top, Bottom }
+    public enum AdPosition { Bottom }
 
     public class AdSize
     {
@@ -95,10 +95,9 @@ namespace GoogleMobileAds.Api
     public class BannerView
     {
         readonly string _unitId;
-        public bool Visible { get; private set; }
         public BannerView(string adUnitId, AdSize adSize, AdPosition position) { _unitId = adUnitId; }
         public void LoadAd(AdRequest request) { }
-        public void Show() { Visible = true; Debug.Log("[admob] banner " + _unitId + " shown"); }
-        public void Hide() { Visible = false; Debug.Log("[admob] banner " + _unitId + " hidden"); }
+        public void Show() { Debug.Log("[admob] banner " + _unitId + " shown"); }
+        public void Hide() { Debug.Log("[admob] banner " + _unitId + " hidden"); }
     }
 }

@@ -303,7 +303,7 @@ namespace GooglePlayGames
 
 namespace GooglePlayGames.BasicApi
 {
-    public enum DataSource { ReadCacheOrNetwork, ReadNetworkOnly }
+    public enum DataSource { ReadNetworkOnly }
 
     public class PlayGamesClientConfiguration
     {
@@ -316,7 +316,7 @@ namespace GooglePlayGames.BasicApi
 
 namespace GooglePlayGames.BasicApi.SavedGame
 {
-    public enum SavedGameRequestStatus { Success, TimeoutError, InternalError, AuthenticationError, BadInputError }
+    public enum SavedGameRequestStatus { Success, InternalError }
 
     public interface ISavedGameMetadata
     {

@@ -114,10 +114,10 @@ namespace UnityEngine
     /// <summary>Keeps the parameters that are set; there is no animation.</summary>
     public class Animator : Behaviour
     {
-        public readonly Dictionary<string, object> Parameters = new Dictionary<string, object>();
-        public void SetTrigger(string name) { Parameters[name] = true; }
-        public void SetFloat(string name, float value) { Parameters[name] = value; }
-        public void SetBool(string name, bool value) { Parameters[name] = value; }
+        readonly Dictionary<string, object> _parameters = new Dictionary<string, object>();
+        public void SetTrigger(string name) { _parameters[name] = true; }
+        public void SetFloat(string name, float value) { _parameters[name] = value; }
+        public void SetBool(string name, bool value) { _parameters[name] = value; }
     }
 
     public class RectTransform : Component
