@@ -236,8 +236,6 @@ namespace UnityEngine
             if (routine != null) routine.done = true;
         }
 
-        public void Invoke(string methodName, float time) { InvokeRepeating(methodName, time, -1); }
-
         public void InvokeRepeating(string methodName, float time, float repeatRate)
         {
             Runtime.invokes.Add(new Runtime.Invocation { owner = this, method = methodName, at = Time.time + time, rate = repeatRate });
@@ -446,7 +444,7 @@ namespace UnityEngine
             {
                 if (i.at > Time.time || !invokes.Contains(i)) continue;
                 if (i.owner.destroyed) { invokes.Remove(i); continue; }
-                if (i.rate < 0) invokes.Remove(i); else i.at += i.rate;
+                i.at += i.rate;
                 Method(i.owner.GetType(), i.method).Invoke(i.owner, null);
             }
 
