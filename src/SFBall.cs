@@ -21,7 +21,9 @@ public class SFBall : MonoBehaviour
         SFSystem.ball_leftside = false;
     }
 
-    void Update()
+    // FixedUpdate runs for every object before any Update of the frame, so a ball destroyed in a
+    // round's last frame cannot write its position over the next round's.
+    void FixedUpdate()
     {
         pos = transform.position;
     }

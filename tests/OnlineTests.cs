@@ -67,12 +67,16 @@ public class OnlineTests
             {
                 rival.Send(new SFSyncBallMessage { BallPosition = new Vector3(-9, 1, 0), BallVelocity = new Vector2(-6, 0) });
                 rival.Send(new SFPlayerMoveMessage { Position = new Vector3(8, 20, 0), Rotation = new Vector3(0, 0, 30), Scale = new Vector3(2, 0.5f, 0.5f) });
+                // In the first round the opponent's replay arrives before this side sees the goal.
+                if (goal == 1) rival.Send(new SFReplayMessage { Replay = true });
                 Assert.True(World.RunUntil(() => Runtime.ActiveObjects().OfType<SFPlayerLine>().Any(l => l.transform.position.x == -8), 5, true));
                 Assert.True(World.RunUntil(() => World.Text("score1txt") == "" + goal, 5, true));
                 if (goal == 3) break;
                 Assert.True(rival.Await<SFReplayMessage>().Replay);
-                rival.Send(new SFReplayMessage { Replay = true });
+                if (goal > 1) rival.Send(new SFReplayMessage { Replay = true });
                 Assert.NotNull(rival.Await<SFSyncBallMessage>(m => m.IsFirst));
+                World.Type("wait 0.1");
+                Assert.Equal("" + goal, World.Text("score1txt"));
             }
 
             Assert.True(World.RunUntil(() => World.Text("Player1ScoreText") == "1", 10, true));
