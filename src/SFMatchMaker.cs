@@ -129,6 +129,7 @@ public class SFMatchMaker : MonoBehaviour
 
 	public void OnAcceptButtonClicked()
 	{
+		if (!_windowOpen) return;
 		StopCoroutine(_countDown);
 		_countDown = null;
 

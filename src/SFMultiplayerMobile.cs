@@ -53,9 +53,12 @@ public class SFMultiplayerMobile : MonoBehaviour, SFMultiplayer, RealTimeMultipl
         }
 
         List<Participant> participants = PlayGamesPlatform.Instance.RealTime.GetConnectedParticipants();
-        // With anything other than exactly two connected participants the method returns without
-        // calling the callback, so the waiting side gets no answer.
-        if (participants.Count != 2) return;
+        if (participants.Count != 2)
+        {
+            if (_allConnectedAction != null)
+                _allConnectedAction(false);
+            return;
+        }
 
         Debug.Log("participants count=" + participants.Count);
 

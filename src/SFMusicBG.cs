@@ -9,9 +9,9 @@ public class SFMusicBG : MonoBehaviour
     public Text[] MusicTexts;
     public Transform BgParent;
     public AudioSource MusicAud;
-    float _musicScale;
-    float _musicScale2;
-    float _musicScale3;
+    float _musicScale = 1;
+    float _musicScale2 = 1;
+    float _musicScale3 = 1;
     void Start()
     {
         

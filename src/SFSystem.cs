@@ -745,7 +745,7 @@ public class SFSystem : MonoBehaviour  {
         _currentCube = (Transform)Instantiate(_player2Settings.PlayerLinePrefab.transform, moveMessage.Position, rot);
         _currentCube.localScale = moveMessage.Scale;
         SFPlayerLine pl = _currentCube.GetComponent<SFPlayerLine>();
-        pl.ApplyColor(!SFLobby.Multiplayer.IsPlayerOne() ? Player2Color : Player1Color);
+        pl.ApplyColor(Player2Color);
         _myTurn = !_myTurn;
 
         EndCountDown();

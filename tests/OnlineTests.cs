@@ -19,6 +19,10 @@ public class OnlineTests
     public void MatchDialogShowsTheOpponentAndEachEndingEndsAsTheCodeSays()
     {
         World.Start();
+        // A room that connects without exactly two participants (the stand-in has none yet) fails the search.
+        ((SFMultiplayerMobile)SFLobby.Multiplayer).OnRoomConnected(true);
+        Assert.True(World.Find<SFLobby>().PlayButton.interactable);
+        World.Type("call SFLobby.OnOnlineMatchButtonClicked", "wait 0.1");
         using (Opponent rival = Opponent.Matched())
         {
             Assert.Equal("3", World.Text("WinsText"));
