@@ -299,7 +299,7 @@ public class SFMatchMaker : MonoBehaviour
 		{
 			OnReceivedStats((SFPlayerStatsMessage)message);
 		}
-		else if (message.MsgType == 1005)
+		else if (message.MsgType == SFMessage.Replay)
 		{
 			OnReplayMessageReceived((SFReplayMessage)message);
 		}

@@ -33,11 +33,11 @@ public abstract class SFMessage
 		
 		SFMessage msg = null;
 		
-		if (msgType == 1001)
+		if (msgType == PlayerMove)
 		{
 			msg = new SFPlayerMoveMessage();
 		}
-		else if (msgType == 1002)
+		else if (msgType == SyncBall)
 		{
 			msg = new SFSyncBallMessage();
 		}
@@ -45,11 +45,11 @@ public abstract class SFMessage
 		{
 			msg = new SFAckMessage();
 		}
-		else if (msgType == 1004)
+		else if (msgType == Timeout)
 		{
 			msg = new SFTimeoutMessage();
 		}
-		else if (msgType == 1005)
+		else if (msgType == Replay)
 		{
 			msg = new SFReplayMessage();
 		}

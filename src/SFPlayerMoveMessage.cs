@@ -10,7 +10,7 @@ public class SFPlayerMoveMessage : SFMessage
     public SFPlayerMoveMessage()
     {
         // Each message subclass needs a distinct MsgType.
-        MsgType = 1001;
+        MsgType = PlayerMove;
     }
 
     protected override void Serialize(BinaryWriter writer)

@@ -7,7 +7,7 @@ public class SFReplayMessage : SFMessage
 
     public SFReplayMessage()
     {
-        MsgType = 1005;
+        MsgType = SFMessage.Replay;
     }
 
     protected override void Serialize(BinaryWriter writer)

@@ -10,7 +10,7 @@ public class SFSyncBallMessage : SFMessage
     public SFSyncBallMessage()
     {
         // Must differ from the other message types.
-        MsgType = 1002;
+        MsgType = SyncBall;
     }
 
     protected override void Serialize(BinaryWriter writer)

@@ -9,7 +9,7 @@ public class SFTimeoutMessage : SFMessage
     /// </summary>
     public SFTimeoutMessage()
     {
-        MsgType = 1004;
+        MsgType = Timeout;
     }
 
     protected override void Serialize(BinaryWriter writer)
