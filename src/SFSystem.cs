@@ -60,12 +60,12 @@ public class SFSystem : MonoBehaviour  {
     private int _score1 = 0;
     private int _score2 = 0;
 	private int _maxLine = 0;
-    private Transform _currentCube;
+    private Transform _currentLine;
 
     private float _ballSpeed = 1.0f;
     private bool _drawing = false;
     private bool _canDraw = false;
-    private float tim2 = 10;
+    private float _lastTickCount = 10;
 
     private float _timer;
     private Transform _ball;
@@ -223,8 +223,8 @@ public class SFSystem : MonoBehaviour  {
         if (SFBall.pos.x > 0 && ball_leftside == true)
 		{
 			ball_leftside = false;
-			if(_currentCube)
-			    Destroy (_currentCube.gameObject);
+			if(_currentLine)
+			    Destroy (_currentLine.gameObject);
 	        _ballCount++;
 
 
@@ -269,8 +269,8 @@ public class SFSystem : MonoBehaviour  {
 
 			
 			_canDraw = true;
-			if(_currentCube)
-			    Destroy (_currentCube.gameObject);
+			if(_currentLine)
+			    Destroy (_currentLine.gameObject);
 			player1_side.gameObject.SetActive (true);
 
             _syncBallMessage.BallPosition = SFBall.pos;
@@ -287,14 +287,14 @@ public class SFSystem : MonoBehaviour  {
 			imgCounter.fillAmount = _timer / 3;
             // Ceil shows 3, 2, 1 while time remains. The tick sound plays only when that whole
             // number changes, and never for 0.
-            float a = Mathf.Ceil(_timer);
-            if (a != tim2 && a > 0)
+            float count = Mathf.Ceil(_timer);
+            if (count != _lastTickCount && count > 0)
             {
                 aud.PlayOneShot(CountSound, 1);
-                tim2 = a;
+                _lastTickCount = count;
 			}
 			
-			txt.text = "" + a;
+			txt.text = "" + count;
 			if(_timer <= 0)
 			{
                 // Only the side whose turn it is resumes play and tells the opponent. The other
@@ -345,23 +345,23 @@ public class SFSystem : MonoBehaviour  {
                 if((_drawing == false) && minX < _worldTouch.x && maxX > _worldTouch.x)
 			    {
 					if (ball_leftside) {
-                        _currentCube = (Transform)Instantiate(_player1Settings.PlayerLinePrefab.transform, _worldTouch, Quaternion.identity);
-					    SFPlayerLine pl = _currentCube.GetComponent<SFPlayerLine>();
+                        _currentLine = Instantiate(_player1Settings.PlayerLinePrefab.transform, _worldTouch, Quaternion.identity);
+					    SFPlayerLine pl = _currentLine.GetComponent<SFPlayerLine>();
 					    pl.ApplyColor(Player1Color);
 					}else {
-                        _currentCube = (Transform)Instantiate(_player2Settings.PlayerLinePrefab.transform, _worldTouch, Quaternion.identity);
-                        SFPlayerLine pl = _currentCube.GetComponent<SFPlayerLine>();
+                        _currentLine = Instantiate(_player2Settings.PlayerLinePrefab.transform, _worldTouch, Quaternion.identity);
+                        SFPlayerLine pl = _currentLine.GetComponent<SFPlayerLine>();
                         pl.ApplyColor(Player2Color);
 					}
 					_drawing = true;
 				}
 
-				if(_currentCube) 
+				if(_currentLine) 
 				{
                     // The line is anchored at the first touch and stretches toward the finger. Its
                     // length is twice the drag distance, capped at 5.
-                    _currentCube.rotation = Quaternion.FromToRotation(new Vector3(1, 0, 0), _worldTouch - _currentCube.position);
-					_currentCube.localScale = new Vector3(Mathf.Min((_currentCube.position - _worldTouch).magnitude*2, 5), 0.5f, 0.5f);
+                    _currentLine.rotation = Quaternion.FromToRotation(new Vector3(1, 0, 0), _worldTouch - _currentLine.position);
+					_currentLine.localScale = new Vector3(Mathf.Min((_currentLine.position - _worldTouch).magnitude*2, 5), 0.5f, 0.5f);
 				}
         
 		}
@@ -421,7 +421,7 @@ public class SFSystem : MonoBehaviour  {
 		score1txt.text = "" + _score1;
 		score2txt.text = "" + _score2;
 		_resetting = true;
-		Transform et = (Transform)Instantiate (ScoreEffect, SFBall.pos, ScoreEffect.rotation);
+		Transform et = Instantiate (ScoreEffect, SFBall.pos, ScoreEffect.rotation);
 		Destroy (et.gameObject, 2);
 
 		CamShake = 2;
@@ -612,7 +612,7 @@ public class SFSystem : MonoBehaviour  {
 	void EndCountDown()
 	{
 		_timer = 0;
-		imgCounter.fillAmount = 0 / 1;
+		imgCounter.fillAmount = 0;
 		_canDraw = false;
 		txt.text = "";
 		// firstRound skips the speed-up on the first crossing after Reset.
@@ -677,16 +677,16 @@ public class SFSystem : MonoBehaviour  {
 	    {
 	        Destroy(_ball.gameObject);
 	    }
-	    if (_currentCube)
+	    if (_currentLine)
 	    {
-	        Destroy(_currentCube.gameObject);
+	        Destroy(_currentLine.gameObject);
 	    }
 
 		SFBall.pos = Vector3.zero;
 		_ballSpeed = 1.0f;
 		anim.SetFloat ("BgSpeed", 1);
 
-		_ball = (Transform)Instantiate (BallPrefab, new Vector3(0, 1, 0), BallPrefab.rotation);
+		_ball = Instantiate (BallPrefab, new Vector3(0, 1, 0), BallPrefab.rotation);
 
         if (MatchMode == SFMatchMode.Online)
         {
@@ -720,9 +720,9 @@ public class SFSystem : MonoBehaviour  {
 
         SFPlayerMoveMessage msg = new SFPlayerMoveMessage();
         // The line is sent in the sender's coordinates; the receiver mirrors it.
-        msg.Position = _currentCube.transform.position;
-        msg.Rotation = _currentCube.transform.rotation.eulerAngles;
-        msg.Scale = _currentCube.localScale;
+        msg.Position = _currentLine.transform.position;
+        msg.Rotation = _currentLine.transform.rotation.eulerAngles;
+        msg.Scale = _currentLine.localScale;
         
         // The ball state sent is the one stored when the ball entered the left half, not its
         // current state, so both sides resume from the same point.
@@ -742,9 +742,9 @@ public class SFSystem : MonoBehaviour  {
         moveMessage.Position.x *= -1;
         moveMessage.Rotation.y = 180 - moveMessage.Rotation.y;
         Quaternion rot = Quaternion.Euler(moveMessage.Rotation);
-        _currentCube = (Transform)Instantiate(_player2Settings.PlayerLinePrefab.transform, moveMessage.Position, rot);
-        _currentCube.localScale = moveMessage.Scale;
-        SFPlayerLine pl = _currentCube.GetComponent<SFPlayerLine>();
+        _currentLine = Instantiate(_player2Settings.PlayerLinePrefab.transform, moveMessage.Position, rot);
+        _currentLine.localScale = moveMessage.Scale;
+        SFPlayerLine pl = _currentLine.GetComponent<SFPlayerLine>();
         pl.ApplyColor(Player2Color);
         _myTurn = !_myTurn;
 
@@ -919,7 +919,7 @@ public class SFSystem : MonoBehaviour  {
             // found.
             Ray p = new Ray(rayPos - rayDir * a, rayDir);
             float dist = 0;
-            int x = -1;
+            int hitSide = -1;
             for (int i = 0; i < sides.Length; ++i)
             {
                 // Skips planes that face the same way the ray is heading, since the ray is moving
@@ -929,9 +929,9 @@ public class SFSystem : MonoBehaviour  {
                 float tempDist = 0;
                 if (sides[i].Raycast(p, out tempDist))
                 {
-                    if (x == -1 || tempDist < dist)
+                    if (hitSide == -1 || tempDist < dist)
                     {
-                        x = i;
+                        hitSide = i;
                         dist = tempDist;
                     }
                 }
@@ -941,21 +941,19 @@ public class SFSystem : MonoBehaviour  {
             Debug.DrawLine(oldPos - rayDir * a, rayPos, Color.green, 3);
             // Stops at the target plane. If nothing was hit (-1), the ray origin is used, with
             // dist 0.
-            if (x == 0 || x == -1) {
+            if (hitSide == 0 || hitSide == -1) {
                 break;
             }
-            Vector3 reflected = Vector3.Reflect(rayDir, sides[x].normal);
+            Vector3 reflected = Vector3.Reflect(rayDir, sides[hitSide].normal);
             rayDir = reflected.normalized;
         }
 
-		Vector3 pos = rayPos;
-
-        _currentCube = (Transform)Instantiate(_player2Settings.PlayerLinePrefab.transform, pos, Quaternion.identity);
-		_currentCube.localScale = new Vector3 (5, 0.5f, 0.5f);
+        _currentLine = Instantiate(_player2Settings.PlayerLinePrefab.transform, rayPos, Quaternion.identity);
+		_currentLine.localScale = new Vector3 (5, 0.5f, 0.5f);
 
         StartCoroutine(SFAnimUtils.Interpolate(0.2f, x =>
         {
-            _currentCube.localScale = new Vector3(5 * x, 0.5f, 0.5f);
+            _currentLine.localScale = new Vector3(5 * x, 0.5f, 0.5f);
         }));
 		
 		int tries=0;
@@ -963,8 +961,8 @@ public class SFSystem : MonoBehaviour  {
 		// horizontally than vertically. After 100 failures, the last angle tried is kept.
 		for (tries=0; tries < 100; tries++)
 		{
-		    _currentCube.transform.rotation = Quaternion.Euler(0, 0, UnityEngine.Random.Range(45, 135));
-            Vector3 forward = _currentCube.transform.up;
+		    _currentLine.transform.rotation = Quaternion.Euler(0, 0, UnityEngine.Random.Range(45, 135));
+            Vector3 forward = _currentLine.transform.up;
 
             if (Vector3.Dot(forward, -rayDir) < 0.7f)
 		        continue;
@@ -983,8 +981,8 @@ public class SFSystem : MonoBehaviour  {
 
         // Shifts the line along its own right axis by 1.1 units, so the ball meets the line away
         // from its anchored end.
-        _currentCube.transform.position -= _currentCube.transform.right*1.1f;
-	    SFPlayerLine pl = _currentCube.GetComponent<SFPlayerLine>();
+        _currentLine.transform.position -= _currentLine.transform.right*1.1f;
+	    SFPlayerLine pl = _currentLine.GetComponent<SFPlayerLine>();
 	    pl.ApplyColor(Player2Color);
 	}
 
