@@ -193,8 +193,7 @@ public class SFAnimUtils : MonoBehaviour
         }
 
         yield return Interpolate(0.15f, (x) =>{
-            float xx = x;
-            tr.localScale = new Vector3( xx * scale, xx * scale, 1 );
+            tr.localScale = new Vector3( x * scale, x * scale, 1 );
         }, true );
 
         if (black != null)
@@ -208,7 +207,7 @@ public class SFAnimUtils : MonoBehaviour
     }
     #endregion
 
-    #region COORUTINE UTILS
+    #region COROUTINE UTILS
     /// <summary>
     /// Real-time wait, unaffected by Time.timeScale, unlike Unity's WaitForSeconds.
     /// </summary>

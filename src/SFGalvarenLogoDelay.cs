@@ -11,12 +11,11 @@ public class SFGalvarenLogoDelay : MonoBehaviour
 	/// </summary>
 	void Start () 
 	{
-        float time = 0.01f;
         SFAnimUtils.GetInstance().ExecuteDelayed( () =>
         {
             TempCamera.gameObject.SetActive( false );
             Logo.gameObject.SetActive( true );
-        }, time );
+        }, 0.01f );
 	}
 
 	void Update () 

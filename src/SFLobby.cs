@@ -39,7 +39,7 @@ public class SFLobby : MonoBehaviour
 
 		bool showAd = false;
 
-		SFAnimUtils animUtil = SFAnimUtils.GetInstance();
+		SFAnimUtils.GetInstance();
 
 		if (_firstTime)
 		{
@@ -69,8 +69,8 @@ public class SFLobby : MonoBehaviour
 						if (!sentViewEvent)
 						{
 							PlayerPrefs.SetInt("sent_view_event", 1);
-							Kochava.Event o = new Kochava.Event(Kochava.EventType.AdView);
-							Kochava.Tracker.SendEvent(o);
+							Kochava.Event adViewEvent = new Kochava.Event(Kochava.EventType.AdView);
+							Kochava.Tracker.SendEvent(adViewEvent);
 						}
 					});
 				}

@@ -47,7 +47,6 @@ public class SFMusicBG : MonoBehaviour
         {
             if (image == null) continue;
             Button butt = image.GetComponentInParent<Button>();
-            float g = 1;
             float a = (_musicScale3 - 1) * 200 + 0.3f;
             // Images under a button that can't be pressed stay at a fixed dim alpha.
             if (butt != null && !butt.interactable)
@@ -62,8 +61,7 @@ public class SFMusicBG : MonoBehaviour
         {
             if (text == null) continue;
             Button butt = text.GetComponentInParent<Button>();
-            float g = 1;
-            float a = (_musicScale2 - 1) * 8 * g;
+            float a = (_musicScale2 - 1) * 8;
             if (butt!= null && !butt.interactable)
             {
                 a = 0.2f;

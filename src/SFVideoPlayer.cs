@@ -8,7 +8,7 @@ using UnityEngine.Advertisements;
 /// </summary>
 public class SFVideoPlayer : MonoBehaviour
 {
-    #region PUBLIC SITES
+    #region PUBLIC MEMBERS
     public static SFVideoPlayer Instance;
 
     public UnityAction<bool> OnVideoPlayedAction;
